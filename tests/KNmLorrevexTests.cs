@@ -104,9 +104,9 @@ namespace Tests
             object parameters = DBNull.Value;
             Assert.Equal("CODIGO\tNOMBRE\n1\tMarta\n2\tPedro", Text(lorrevex.AS_GetRecords("EMPLEADOS", 2, out count, 0, null, ref parameters, ref owner)));
             Assert.Equal(2, count);
-            Assert.Equal("", parameters);
             parameters = 2;
             Assert.Equal("NOMBRE\nPedro", Text(lorrevex.AS_GetRecords("EMPLEADOS", -1, out count, 0, "SELECT NOMBRE FROM EMPLEADOS WHERE CODIGO = ?", ref parameters, ref owner)));
+            Assert.Equal("", parameters);
         }
 
         [Fact]
