@@ -49,7 +49,7 @@ namespace AppServer
         private static string FirstColumn(string provider)
         {
             using (IDataReader reader = Sql("SELECT * FROM " + Table(provider)).ExecuteReader())
-                return "\"" + reader.GetName(0).Replace("\"", "\"\"") + "\"";
+                return Table(reader.GetName(0));
         }
 
         private static byte[] Packet(IDataReader reader, int count, out int rows)
