@@ -41,15 +41,15 @@ namespace AppServer
             return command;
         }
 
-        private static string Table(string provider)
+        private static string Identifier(string name)
         {
-            return "\"" + provider.Replace("\"", "\"\"") + "\"";
+            return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
 
         private static string FirstColumn(string provider)
         {
-            using (IDataReader reader = Sql("SELECT * FROM " + Table(provider)).ExecuteReader())
-                return Table(reader.GetName(0));
+            using (IDataReader reader = Sql("SELECT * FROM " + Identifier(provider)).ExecuteReader())
+                return Identifier(reader.GetName(0));
         }
 
         private static byte[] Packet(IDataReader reader, int count, out int rows)
@@ -110,14 +110,14 @@ namespace AppServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             int rows;
-            return LoggedIn(() => Packet(Sql("SELECT * FROM " + Table(ProviderName)).ExecuteReader(), 0, out rows));
+            return LoggedIn(() => Packet(Sql("SELECT * FROM " + Identifier(ProviderName)).ExecuteReader(), 0, out rows));
         }
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             object[] values = Params.Length == 1 && "".Equals(Params[0]) ? new object[0] : Params;
             int rows = 0;
-            byte[] packet = LoggedIn(() => Packet(Sql(CommandText != "" ? CommandText : "SELECT * FROM " + Table(ProviderName), values).ExecuteReader(), Count, out rows));
+            byte[] packet = LoggedIn(() => Packet(Sql(CommandText != "" ? CommandText : "SELECT * FROM " + Identifier(ProviderName), values).ExecuteReader(), Count, out rows));
             RecsOut = rows;
             return packet;
         }
@@ -134,7 +134,7 @@ namespace AppServer
                     string[] fields = line.Split('\t');
                     try
                     {
-                        Sql("INSERT INTO " + Table(ProviderName) + " VALUES (" + string.Join(", ", fields.Select(f => "?")) + ")", fields).ExecuteNonQuery();
+                        Sql("INSERT INTO " + Identifier(ProviderName) + " VALUES (" + string.Join(", ", fields.Select(f => "?")) + ")", fields).ExecuteNonQuery();
                     }
                     catch (SqliteException ex)
                     {
@@ -152,12 +152,16 @@ namespace AppServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             int rows;
-            return LoggedIn(() => Packet(Sql("SELECT * FROM " + Table(ProviderName) + " WHERE " + FirstColumn(ProviderName) + " = ?", Row).ExecuteReader(), -1, out rows));
+            return LoggedIn(() => Packet(Sql("SELECT * FROM " + Identifier(ProviderName) + " WHERE " + FirstColumn(ProviderName) + " = ?", Row).ExecuteReader(), -1, out rows));
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
-            return LoggedIn(() => Data.Count(item => Sql("SELECT 1 FROM " + Table(ProviderName) + " WHERE " + FirstColumn(ProviderName) + " = ?", item).ExecuteScalar() != null));
+            return LoggedIn(() =>
+            {
+                string sql = "SELECT 1 FROM " + Identifier(ProviderName) + " WHERE " + FirstColumn(ProviderName) + " = ?";
+                return Data.Count(item => Sql(sql, item).ExecuteScalar() != null);
+            });
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
