@@ -76,14 +76,18 @@ namespace KNmLorrevexBD
 
             ServiceWrapper <IAppServerService> wrapper = new ServiceWrapper<IAppServerService>(valueA,valueB);
             
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = wrapper.Channel;
         }
 
 
 
         /// <summary>
-        /// Applies a delta and retries once after reconnecting. If the retry fails too, that
-        /// exception leaves the method as it is and is not turned into a COMException.
+        /// Applies a delta and, on a lost connection, retries once after reconnecting. If the retry
+        /// fails too, that exception leaves the method as it is and is not turned into a
+        /// COMException. A timeout only reconnects and is reported with Message, because the server
+        /// may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -113,15 +117,10 @@ namespace KNmLorrevexBD
                 }
                 return rVarTemp;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                rVarTemp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rVarTemp == null)
-                {
-                    rVarTemp = DBNull.Value;
-                }
-                return rVarTemp;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -574,8 +573,10 @@ namespace KNmLorrevexBD
         }
 
         /// <summary>
-        /// Retried once after reconnecting. The cast is repeated inside each handler because the
-        /// variables in the try block are not visible there.
+        /// Retried once after reconnecting on a lost connection. The cast is repeated inside that
+        /// handler because the variables in the try block are not visible there. A timeout only
+        /// reconnects and is reported with Message, because the server may already have run the
+        /// statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -614,21 +615,10 @@ namespace KNmLorrevexBD
 
                 return iran;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-
-                Object[] odatos;
-                Object[] arrDataOUT;
-                int iran;
-
-                odatos = (Object[])pDataIN;
-
-                iran = this.com.EjecutarSQL(odatos, out arrDataOUT, out pStError);
-
-                pDataOUT = arrDataOUT;
-
-                return iran;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

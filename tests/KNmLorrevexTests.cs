@@ -203,12 +203,15 @@ namespace Tests
         [Fact]
         public void ALostConnectionIsRetriedOnANewLoggedInChannelOrReported()
         {
-            KNmLorrevex records = Connect(), sql = Connect(), date = Connect();
+            KNmLorrevex records = Connect(), updates = Connect(), sql = Connect(), date = Connect();
             server.Dispose();
             server.Start();
             object parameters = DBNull.Value;
             Assert.Equal("CODIGO\tNOMBRE\n1\tMarta", Text(records.AS_GetRecords("EMPLEADOS", 1, out count, 0, null, ref parameters, ref owner)));
-            Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.EndsWith("por favor ingrese nuevamente", Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("EMPLEADOS", Encoding.UTF8.GetBytes("CODIGO\tNOMBRE\n20\tRosa"), -1, out count, ref owner)).Message);
+            Assert.EndsWith("por favor ingrese nuevamente", Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "INSERT INTO EMPLEADOS VALUES (21, 'Ines')" }, out dataOut, out error)).Message);
+            Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT CODIGO FROM EMPLEADOS WHERE CODIGO > 3" }, out dataOut, out error));
+            Assert.Empty((object[])dataOut);
             Assert.EndsWith("por favor ingrese nuevamente", Assert.Throws<COMException>(() => date.BuscarFechaServidor()).Message);
         }
     }
