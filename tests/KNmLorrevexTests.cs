@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -43,6 +44,9 @@ namespace Tests
 
     public class KNmLorrevexTests : IClassFixture<ServerProcess>
     {
+        // Every client stays referenced, so that no finalized channel ends its session while
+        // another connects: Mono's service then loses the new connection.
+        private static readonly List<KNmLorrevex> clients = new List<KNmLorrevex>();
         private readonly ServerProcess server;
         private object owner;
         private object dataOut;
@@ -58,6 +62,7 @@ namespace Tests
         {
             KNmLorrevex lorrevex = new KNmLorrevex();
             lorrevex.Set_Appserver("localhost", server.Port);
+            clients.Add(lorrevex);
             if (password != null)
                 count = lorrevex.ProgramLogin(new object[] { "ana", password }, out dataOut, out error);
             return lorrevex;
@@ -195,9 +200,13 @@ namespace Tests
         [Fact]
         public void DisposeClosesTheChannel()
         {
-            KNmLorrevex lorrevex = Connect();
-            lorrevex.Dispose();
-            Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => lorrevex.BuscarFechaServidor()).Message);
+            using (ServerProcess own = new ServerProcess())
+            {
+                KNmLorrevex lorrevex = new KNmLorrevex();
+                lorrevex.Set_Appserver("localhost", own.Port);
+                lorrevex.Dispose();
+                Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => lorrevex.BuscarFechaServidor()).Message);
+            }
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Text;
 using System.Threading;
 using KNmLorrevexBD.ServiceReference;
@@ -28,6 +29,8 @@ namespace AppServer
             string address = "net.tcp://localhost:" + args[0] + "/KNmLorrevexWCF";
             ServiceHost host = new ServiceHost(typeof(AppServerService));
             host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), address);
+            // Mono serves at most 10 sessions at once by default, and each channel holds one.
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000, MaxConcurrentCalls = 1000, MaxConcurrentInstances = 1000 });
             host.Open();
             Console.WriteLine("Listening at " + address);
             Thread.Sleep(Timeout.Infinite);
