@@ -11,7 +11,7 @@ namespace KNmLorrevexBD
 	[Guid("9314EA50-0419-4A14-A9F9-70C3651AAC4C")]
 	public interface IKNmLorrevex
 	{
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         /// <summary>
         /// Returns 1 when login fails, which is the value InicializaServer checks.

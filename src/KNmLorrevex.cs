@@ -41,8 +41,8 @@ namespace KNmLorrevexBD
         /// Connection values kept by Set_Appserver so that InicializaServer can rebuild the
         /// channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmLorrevex()
         {
@@ -56,7 +56,7 @@ namespace KNmLorrevexBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Only a return of 1 counts as a failed login here. A lost connection during this
             // login makes ProgramLogin return 0, so the caller still goes on to retry.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -69,12 +69,12 @@ namespace KNmLorrevexBD
         /// Stores the values before building the channel, so a later reconnect uses the same
         /// values.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            ServiceWrapper <IAppServerService> wrapper = new ServiceWrapper<IAppServerService>(valueA,valueB);
+            ServiceWrapper <IAppServerService> wrapper = new ServiceWrapper<IAppServerService>(host,port);
             
             if (com != null)
                 ((IClientChannel)com).Abort();
