@@ -398,11 +398,11 @@ namespace KNmLorrevexBD
             {
                 object[] arrDataOUT;
 
-                int iran = this.com.Generic(odatos, out arrDataOUT);
+                int iRetorno = this.com.Generic(odatos, out arrDataOUT);
 
                 pDataOUT = arrDataOUT;
 
-                return iran;
+                return iRetorno;
             }
             catch (FaultException ex)
             {
@@ -521,9 +521,7 @@ namespace KNmLorrevexBD
 
                 odatos = (Object[])pDataIN;
 
-                int iran = this.com.GenerarRMT(odatos);
-
-                return iran;      
+                return this.com.GenerarRMT(odatos);
             }
             catch (FaultException ex)
             {
@@ -585,15 +583,15 @@ namespace KNmLorrevexBD
                 //Convierte Datos
                 Object[] odatos;
                 Object[] arrDataOUT;
-                int iran;
+                int iRetorno;
 
                 odatos = (Object[])pDataIN;
 
-                iran = this.com.EjecutarSQL(odatos, out arrDataOUT, out pStError);
+                iRetorno = this.com.EjecutarSQL(odatos, out arrDataOUT, out pStError);
 
                 pDataOUT = arrDataOUT;
 
-                return iran;
+                return iRetorno;
             }
             catch (FaultException ex)
             {
@@ -605,15 +603,15 @@ namespace KNmLorrevexBD
 
                 Object[] odatos;
                 Object[] arrDataOUT;
-                int iran;
+                int iRetorno;
 
                 odatos = (Object[])pDataIN;
 
-                iran = this.com.EjecutarSQL(odatos, out arrDataOUT, out pStError);
+                iRetorno = this.com.EjecutarSQL(odatos, out arrDataOUT, out pStError);
 
                 pDataOUT = arrDataOUT;
 
-                return iran;
+                return iRetorno;
             }
             catch (TimeoutException ex)
             {
