@@ -30,5 +30,6 @@ namespace KNmLorrevexBD
 
         void AsignaEmpresa(object pDataIN);
 
-        int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError); 	}
+        int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
+	}
 }

@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.Timers;
 using KNmLorrevexBD.ServiceReference;
-using System.Security.Principal;
 using KactusDiscovery;
 using Midas;
 
@@ -137,9 +135,9 @@ namespace KNmLorrevexBD
             //Convierte Datos
             object[] arrParams;
             // A single value, including the empty string made above, is wrapped into a one-element
-            // array, because the contract takes object[]. For example, Params = 5 is sent as { 5
-            // }.
-            if ((Params is Object[]) && !(Params is DBNull))
+            // array, because the contract takes object[]. For example, Params = 5 is sent as
+            // { 5 }.
+            if (Params is Object[])
             {
                 arrParams = (object[])Params;
             }
